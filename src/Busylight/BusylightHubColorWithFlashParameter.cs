@@ -1,0 +1,6 @@
+namespace Busylight {
+  class BusylightHubColorWithFlashParameter {
+    public BusylightColor color { get; set; }
+    public BusylightColor flash { get; set; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace Busylight
+{
+    class BusylightHubPulseParameter
+    {
+        public BusylightColor color { get; set; }
+    }
+}
