@@ -2,7 +2,7 @@ using Busylight;
 using System;
 using System.ComponentModel;
 
-namespace Zentadex
+namespace Zentadex.BusylightManager
 {
     class BLProperties
     {
