@@ -179,7 +179,6 @@ namespace BusylightHttp.Tests
             Assert.Equal(token, Zentadex.Registry.GetStringValue("http_token"));
             BLProperties.NewToken();
             Assert.NotEqual(token, BLProperties.http_token);
-            Assert.Equal(BLProperties.http_token, BLProperties.http_token);
 
             string old = BLProperties.http_uri;
             BLProperties.http_uri = "http://localhost:8990/";
