@@ -90,11 +90,14 @@ namespace BusylightHttp.Tests
         }
 
         [Fact]
-        public void UnknownAction_LeavesTheLight()
+        public void UnknownOrUnreadableCommand_LeavesTheLight()
         {
             Send("?action=light&blue=2");
             Assert.Equal("{ \"response\": \"UNKNOWN COMMAND\"}", Send("?action=dance"));
             Assert.Equal("", Printed(() => Assert.Equal(Ok, Send("", Command("Dance", new { })))));
+            Assert.Equal("{ \"response\": \"ERROR\"}", Send("", "{'action':'Light','parameter':'{x'}"));
+            var error = Assert.Throws<WebException>(() => Send("", "{'action':"));
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)error.Response).StatusCode);
             Assert.Equal("Light 0,0,2", BusylightDevice.Showing);
         }
 
@@ -123,24 +126,43 @@ namespace BusylightHttp.Tests
             Assert.Equal("Pulse 6,0,0", BusylightDevice.Showing);
             Assert.Equal(Ok, GetRequestHandler.Process(new NameValueCollection { { "action", "off" } }, remote, new NameValueCollection { { "http_token", BLProperties.http_token } }));
             Assert.Equal("Off", BusylightDevice.Showing);
+
+            // a web page's request from this machine
+            Assert.Equal("Access denied", GetRequestHandler.Process(new NameValueCollection { { "action", "light" } }, IPAddress.Loopback, new NameValueCollection { { "Origin", "http://page.example" } }));
+            Assert.Equal("Access denied", GetRequestHandler.Process(new NameValueCollection { { "action", "light" } }, IPAddress.Loopback, new NameValueCollection { { "Sec-Fetch-Site", "cross-site" } }));
+            Assert.Equal(Ok, GetRequestHandler.Process(new NameValueCollection { { "action", "off" } }, IPAddress.Loopback, new NameValueCollection { { "Sec-Fetch-Site", "none" } }));
+            using (var client = new WebClient())
+            {
+                client.Headers.Add("Origin", "http://page.example");
+                var error = Assert.Throws<WebException>(() => client.UploadString(BLProperties.http_uri, Command("Light", new { RedRgbValue = 5 })));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)error.Response).StatusCode);
+            }
+            Assert.Equal("Off", BusylightDevice.Showing);
         }
 
         [Fact]
         public void NoLight_Answers404_AndAttachedAgainShowsTheLastCommand()
         {
-            Send("", Command("Light", new { BlueRgbValue = 11 }));
-            BusylightDevice.Detach();
-            try
+            typeof(Zentadex.BusylightManager.BusylightManager).GetField("lastcommand", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // the last GET command is shown while no POST came, then the last POST command
+            foreach (var post in new[] { null, Command("Light", new { BlueRgbValue = 11 }) })
             {
-                var error = Assert.Throws<WebException>(() => Send("?action=off"));
-                Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
-                Assert.Equal("", BusylightDevice.Showing);
+                Send(post == null ? "?action=light&blue=11" : "", post);
+                Send("?action=currentpresence");
+                Send("", "{'action':'currentpresence'}");
+                BusylightDevice.Detach();
+                try
+                {
+                    var error = Assert.Throws<WebException>(() => Send("?action=off"));
+                    Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
+                    Assert.Equal("", BusylightDevice.Showing);
+                }
+                finally
+                {
+                    BusylightDevice.Attach();
+                }
+                Assert.Equal("Light 0,0,11", BusylightDevice.Showing);
             }
-            finally
-            {
-                BusylightDevice.Attach();
-            }
-            Assert.Equal("Light 0,0,11", BusylightDevice.Showing);
         }
 
         [Fact]

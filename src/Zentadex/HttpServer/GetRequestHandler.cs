@@ -16,9 +16,9 @@ namespace Zentadex.HttpServer
         internal static string Process(System.Collections.Specialized.NameValueCollection parameters, System.Net.IPAddress remoteaddress, System.Collections.Specialized.NameValueCollection Headers)
         {
 
-            if (!System.Net.IPAddress.IsLoopback(remoteaddress))
+            if (!System.Net.IPAddress.IsLoopback(remoteaddress) || Headers.Get("Origin") != null || (Headers.Get("Sec-Fetch-Site") ?? "none") != "none")
             {
-                // Request is not from localhost, so check if the request is authenticated
+                // Request is not from localhost, or a web page sent it, so check if the request is authenticated
                 string[] tokenParam = parameters.GetValues("accesstoken");
                 string tokenHeader = Headers.Get("http_token");
 
@@ -108,7 +108,7 @@ namespace Zentadex.HttpServer
                         msg.runningcommand.parameter = BLProperties.ActualParameter;
 
                         status = Newtonsoft.Json.JsonConvert.SerializeObject(msg);
-                        break;
+                        return status; // a presence query is not kept for SynchronizeLight
                     default:
                         status = "{ \"response\": \"UNKNOWN COMMAND\"}";
                         break;

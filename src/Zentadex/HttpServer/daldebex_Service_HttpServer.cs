@@ -75,9 +75,9 @@ namespace Zentadex.HttpServer
                     }
                     else if (request.HttpMethod == "POST")
                     {
-                            // check if request is authenticated if not local host.
+                            // check if request is authenticated if not local host, or if a web page sent it.
                             var responseokGood = true;
-                            if (!System.Net.IPAddress.IsLoopback(request.RemoteEndPoint.Address))
+                            if (!System.Net.IPAddress.IsLoopback(request.RemoteEndPoint.Address) || request.Headers.Get("Origin") != null || (request.Headers.Get("Sec-Fetch-Site") ?? "none") != "none")
                             {
                         
                                 var tokenHeader = request.Headers.Get("http_token");
@@ -190,8 +190,6 @@ namespace Zentadex.BusylightManager
 
                 var received = JsonConvert.DeserializeObject<BusylightHubCommand>(message);
 
-                lastcommand = message;
-
                 if (received.action == "currentpresence")
                 {
                     // as we received a current presence message, we respond with the current state
@@ -216,6 +214,7 @@ namespace Zentadex.BusylightManager
                 }
                 else
                 {
+                    lastcommand = message;
                     // close the response stream and send response to Client
                     // don't wait for callback as the result does not depend on the reponse
                     string response = processCommand(received);
@@ -227,6 +226,8 @@ namespace Zentadex.BusylightManager
             catch (Exception ex)
             {
                 Logger.WriteLine("BusylightManager_processExternalMessage: Exception" + ex);
+                context.Response.StatusCode = 400;
+                Zentadex.HttpServer.HttpServer.SendResponse(context, "{ \"response\": \"ERROR\"}");
             }
         }
 
@@ -312,6 +313,7 @@ namespace Zentadex.BusylightManager
             catch (Exception ex)
             {
                 Logger.WriteLine("Pipeserver_MessageReceived: Exception" + ex);
+                response = "{ \"response\": \"ERROR\"}";
             }
             return response;
         }
