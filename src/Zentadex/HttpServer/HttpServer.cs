@@ -23,7 +23,7 @@ namespace Zentadex.HttpServer
         {
             try
             {
-                // Create and start the HttpListener from url pretix
+                // Create and start the HttpListener from url prefix
                 listener = new HttpListener();
                 listener.Prefixes.Add(uri);
                  
@@ -76,7 +76,7 @@ namespace Zentadex.HttpServer
                     else if (request.HttpMethod == "POST")
                     {
                             // check if request is authenticated if not local host, or if a web page sent it.
-                            var responseokGood = true;
+                            var authenticated = true;
                             if (!System.Net.IPAddress.IsLoopback(request.RemoteEndPoint.Address) || request.Headers.Get("Origin") != null || (request.Headers.Get("Sec-Fetch-Site") ?? "none") != "none")
                             {
                         
@@ -86,17 +86,17 @@ namespace Zentadex.HttpServer
                                 {
                                     Logger.WriteLine($"http_token invalid.");
                                     status = "Access denied.";
-                                    responseokGood = false;
+                                    authenticated = false;
                                 }
                                 if (tokenHeader != BLProperties.http_token)
                                 {
                                     Logger.WriteLine($"http_token invalid.");
                                     status = "Access denied.";
-                                    responseokGood = false;
+                                    authenticated = false;
                                 }
                         
                             }
-                            if (responseokGood)
+                            if (authenticated)
                             {
                                 PostRequestHandler.Process(context);
                             }
@@ -451,9 +451,9 @@ namespace Zentadex.BusylightManager
 
             BLProperties.ActualParameter = parameter;
 
-            int dtus = (seconds * 10) / 8;
+            int timeunits = (seconds * 10) / 8;
 
-            BLProperties.busylight.AlertSpecificTime(blcolor, sound, volume, (byte)dtus, eventname);
+            BLProperties.busylight.AlertSpecificTime(blcolor, sound, volume, (byte)timeunits, eventname);
         }
 
         public static void AlertAndReturn(string datasource, string eventtype, string eventname, BusylightColor blcolor, BusylightSoundClip sound, BusylightVolume volume)
